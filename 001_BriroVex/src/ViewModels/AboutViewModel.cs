@@ -1,6 +1,9 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Windows.Input;
+using BriroVex.Helpers;
+using BriroVex.Models;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -23,6 +26,8 @@ namespace BriroVex.ViewModels
             OpenWebCommand = new Command(() => SendEmail());
             CloseSessionCommand = new Command(() => CloseSession());
             IconsDisclaimer = "Iconos diseñados por Freepik from www.flaticon.es";
+            var user = LocalStorage.GetRealmInstance().All<User>().First();
+            LoggedAs = $"Sesion iniciada como {user.Name} ({user.Email})";
         }
 
         /// <summary>
@@ -52,11 +57,18 @@ namespace BriroVex.ViewModels
         }
 
         /// <summary>
-        /// Replaces the whole navigation root with a fresh login page, so the previous pages cannot
-        /// be returned to with Back.
+        /// Closes the session on the service, then replaces the whole navigation root with a fresh
+        /// login page, so the previous pages cannot be returned to with Back.
         /// </summary>
         private static async void CloseSession()
         {
+            var user = LocalStorage.GetRealmInstance().All<User>().First();
+            if (!await user.CloseSession())
+            {
+                await Application.Current.MainPage.DisplayAlert("Oops", "No se pudo cerrar la sesion, intenta mas tarde", "Ok");
+                return;
+            }
+
             Application.Current.MainPage = new NavigationPage(new Views.LoginPage());
             await Application.Current.MainPage.DisplayAlert("Listo", "Se cerro la sesion correctamente", "Ok");
         }
