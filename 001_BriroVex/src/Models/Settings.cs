@@ -6,7 +6,7 @@ namespace BriroVex.Models
 {
     class Settings
     {
-        const string BaseURL = "https://www.recargas.example/API/V2/";
+        static string BaseURL => System.Environment.GetEnvironmentVariable("BRIROVEX_API_URL") ?? "https://www.recargas.example/API/V2/";
         public static string GetBaseRequest(string restService)
         {
             return Url.Combine(BaseURL, restService);
