@@ -1,0 +1,16 @@
+using Android.App;
+using Android.OS;
+
+namespace BriroVex.Droid
+{
+    [Activity(Label = "BriroVex", MainLauncher = true)]
+    public class MainActivity : Xamarin.Forms.Platform.Android.FormsAppCompatActivity
+    {
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            Xamarin.Forms.Forms.Init(this, savedInstanceState);
+            LoadApplication(new App());
+        }
+    }
+}
