@@ -10,8 +10,9 @@ namespace BriroVex.Helpers
         /// </summary>
         public static string GetMessageWithoutDomai(this Exception ex)
         {
-            var serviceAddress = new Uri(Settings.GetBaseRequest(string.Empty)).GetLeftPart(UriPartial.Authority);
-            return ex.Message.Replace(serviceAddress, string.Empty);
+            var service = new Uri(Settings.GetBaseRequest(string.Empty));
+            return ex.Message.Replace(service.GetLeftPart(UriPartial.Authority), string.Empty)
+                             .Replace($" ({service.Host}:{service.Port})", string.Empty);
         }
     }
 }
