@@ -45,7 +45,8 @@ namespace Xamarin.Essentials
     public static class Preferences
     {
         private static string FilePath => Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "preferences.json");
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
+            "preferences.json");
 
         public static string Get(string key, string defaultValue)
         {
@@ -56,7 +57,6 @@ namespace Xamarin.Essentials
         {
             var preferences = Load();
             preferences[key] = value;
-            Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
             File.WriteAllText(FilePath, JsonConvert.SerializeObject(preferences));
         }
 

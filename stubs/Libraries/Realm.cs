@@ -24,7 +24,8 @@ namespace Realms
         public ulong SchemaVersion { get; set; }
 
         internal string DatabasePath { get; } = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "default.realm");
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
+            "default.realm");
     }
 
     public class Realm
@@ -88,7 +89,6 @@ namespace Realms
 
         internal void Commit()
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, pending.ToString(Formatting.Indented));
         }
 
