@@ -4,7 +4,6 @@
 namespace BriroVex.Stubs
 {
     using System;
-    using System.Collections;
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
@@ -231,14 +230,14 @@ namespace BriroVex.Stubs
         {
             if (rows.TryGetValue(list, out var previous))
                 previous.ForEach(list.RemoveLogicalChild);
-            rows[list] = new List<View>();
+            var made = rows[list] = new List<View>();
 
             foreach (var item in list.ItemsSource ?? Enumerable.Empty<object>())
             {
                 var row = (View)list.ItemTemplate.CreateContent();
                 row.BindingContext = item;
                 list.AddLogicalChild(row);
-                rows[list].Add(row);
+                made.Add(row);
 
                 var rowText = new StringBuilder();
                 Add(rowText, row);
