@@ -20,7 +20,7 @@ namespace BriroVex.Tests
             Regex.Matches(frame, @"^\[\d+\] (.+ \| .+ \| \d+)$", RegexOptions.Multiline).Select(m => m.Groups[1].Value).ToArray();
 
         [Fact]
-        public void SignIn()
+        public async System.Threading.Tasks.Task SignIn()
         {
             using var person = new Person();
             person.Tap("<Iniciar sesion>");
@@ -35,6 +35,7 @@ namespace BriroVex.Tests
             person.Tap("<Iniciar sesion>");
             person.Answer("Bienvenido de nuevo Ana López");
             Assert.Contains("Tabs:  [1] Activacion *", person.Wait("==== Activacion ICC"));
+            Assert.True((await User.LogIn("ana.lopez@recargas.example", "ana123")).IsValidUser);
             Assert.Equal("ana.lopez@recargas.example", StoredUsers().Single().Email);
         }
 

@@ -10,8 +10,7 @@ namespace BriroVex.Models
     using System.Threading.Tasks;
 
     /// <summary>
-    /// Persisted in Realm by ID, so a later sign-in with the same ID clashes with the stored row
-    /// rather than updating it.
+    /// Persisted in Realm by ID, so a later sign-in with the same ID updates the stored row.
     /// </summary>
     public class User : RealmObject
     {
@@ -67,9 +66,8 @@ namespace BriroVex.Models
                     // storing.
                     result.User.DeviceID = Session.Instance.DeviceID;
                     var realm = LocalStorage.GetRealmInstance();
-                    // With update set to false, adding a user whose ID is already stored throws;
-                    // that exception is caught below and reported as a failed sign-in.
-                    realm.Write(() => realm.Add(result.User, false));
+                    // With update set to true, a user whose ID is already stored is updated.
+                    realm.Write(() => realm.Add(result.User, true));
                 }
                 return result;
             }
