@@ -208,6 +208,13 @@ namespace BriroVex.Tests
             person.Tap("<Iniciar sesion>");
             var alert = person.Wait("Error: Call failed.");
             Assert.DoesNotContain(new Uri(person.ServiceUrl).Authority, alert);
+
+            person.Screen.Enter(string.Empty);
+            using var nullService = new System.Net.HttpListener { Prefixes = { person.ServiceUrl } };
+            nullService.Start();
+            _ = nullService.GetContextAsync().ContinueWith(call => { call.Result.Response.OutputStream.Write("null"u8); call.Result.Response.Close(); });
+            person.Tap("<Iniciar sesion>");
+            person.Answer("Ocurrio un error, por favor intenta mas tarde");
         }
 
         [Fact]

@@ -65,10 +65,8 @@ namespace BriroVex.ViewModels
             IsSpinnerVisible = true;
             // Both fields are trimmed, so stray spaces around the credentials are ignored.
             var result = await User.LogIn(Email.Trim(), Password.Trim());
-            // If result itself is null, result.Message on the next line throws before the fallback
-            // text can be used.
             if (result == null || result.User == null)
-                await Application.Current.MainPage.DisplayAlert("Error", result.Message ?? "Ocurrio un error, por favor intenta mas tarde", "Ok");
+                await Application.Current.MainPage.DisplayAlert("Error", result?.Message ?? "Ocurrio un error, por favor intenta mas tarde", "Ok");
             else
             {
                 await Application.Current.MainPage.DisplayAlert("Sesion iniciada", $"Bienvenido de nuevo {result.User.Name}", "Ok");
