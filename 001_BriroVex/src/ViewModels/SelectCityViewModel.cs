@@ -30,9 +30,9 @@ namespace BriroVex.ViewModels
             if (city == null)
                 return;
 
-            // Values go unescaped into the query string, and the activation page unescapes City
-            // and State when it receives them.
-            await Shell.Current.GoToAsync($"..?CityID={city.ID}&City={city.Name}&State={city.State}&Lada={city.Lada}");
+            // City and State are escaped into the query string, and the activation page unescapes
+            // them when it receives them.
+            await Shell.Current.GoToAsync($"..?CityID={city.ID}&City={Uri.EscapeDataString(city.Name)}&State={Uri.EscapeDataString(city.State)}&Lada={city.Lada}");
         }
 
         private async Task FillCities()
