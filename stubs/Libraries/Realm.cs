@@ -28,7 +28,7 @@ namespace Realms
             "default.realm");
     }
 
-    public class Realm
+    public class Realm : IDisposable
     {
         private readonly string path;
 
@@ -95,6 +95,11 @@ namespace Realms
         internal void EndWrite()
         {
             pending = null;
+        }
+
+        // The file is read and written whole on each call, so an instance holds nothing open.
+        public void Dispose()
+        {
         }
     }
 

@@ -110,7 +110,7 @@ namespace BriroVex.Models
         {
             // blocking realm.RemoveAll();
             await Task.Run(() => {
-                var realm = LocalStorage.GetRealmInstance();
+                using (var realm = LocalStorage.GetRealmInstance())
                 using (var trans = realm.BeginWrite())
                 {
                     // Removes every object of every type, not just this user.
