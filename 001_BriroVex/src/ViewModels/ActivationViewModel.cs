@@ -20,6 +20,7 @@ namespace BriroVex.ViewModels
         private string _City;
         private string _State;
         private string _Lada;
+        private int _Activations;
 
         public ActivationViewModel()
         {
@@ -114,6 +115,8 @@ namespace BriroVex.ViewModels
             });
 
             bool monitorActivation = true;
+            // Once a later activation has started, this loop leaves its shared state to that one.
+            var activation = ++_Activations;
             // ShowClock is also cleared by the timer, so the loop ends after its current call once
             // the countdown runs out.
             while (monitorActivation && ShowClock)
@@ -121,6 +124,8 @@ namespace BriroVex.ViewModels
                 // int.Parse throws on a non-numeric CityID; only empty or whitespace values are
                 // rejected above.
                 var result = await Models.ICC.StoreActivation(int.Parse(CityID), this.ICC);
+                if (activation != _Activations)
+                    return;
                 if (result.CanRecharge)
                 {
                     Device.BeginInvokeOnMainThread(async () =>
@@ -155,6 +160,8 @@ namespace BriroVex.ViewModels
                         }
 
                         await Task.Delay(30000);
+                        if (activation != _Activations)
+                            return;
                     }
                     else
                         Device.BeginInvokeOnMainThread(() => ShowClock = false);
