@@ -8,7 +8,7 @@ namespace BriroVex.Helpers
         /// <summary>
         /// The message with the service's address taken out, since the user sees it.
         /// </summary>
-        public static string GetMessageWithoutDomai(this Exception ex)
+        public static string GetMessageWithoutDomain(this Exception ex)
         {
             var service = new Uri(Settings.GetBaseRequest(string.Empty));
             return ex.Message.Replace(service.GetLeftPart(UriPartial.Authority), string.Empty)

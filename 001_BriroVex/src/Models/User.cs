@@ -79,7 +79,7 @@ namespace BriroVex.Models
                 return new UserLogInResult
                 {
                     IsValidUser = false,
-                    Message = "Error: " + ex.GetMessageWithoutDomai()
+                    Message = "Error: " + ex.GetMessageWithoutDomain()
                 };
             }
         }
