@@ -22,7 +22,7 @@ namespace BriroVex.ViewModels
             // Loading starts off the UI thread; the list is filled later through the main thread.
             Task.Run(async () => await FillCities());
 
-            ProivideSynchronizationContext();
+            ProvideSynchronizationContext();
         }
 
         private async void OnCitySelected(City city)
@@ -95,7 +95,7 @@ namespace BriroVex.ViewModels
             }
         }
 
-        public void ProivideSynchronizationContext()
+        public void ProvideSynchronizationContext()
         {
             SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
         }
