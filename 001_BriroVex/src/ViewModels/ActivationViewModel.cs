@@ -13,7 +13,7 @@ namespace BriroVex.ViewModels
         private bool _CanRecharge;
         private bool _ShowClock;
         private string _CountdownClock;
-        private int _SecondsElapsed;
+        private int _SecondsRemaining;
         private int _APICalls;
         private string _LastError;
         private string _CityID;
@@ -81,7 +81,7 @@ namespace BriroVex.ViewModels
             ShowClock = true;
             
             // 300 seconds is the 5:00 shown on the next line; both must change together.
-            SecondsElapsed = 300;
+            SecondsRemaining = 300;
             CountdownClock = $"Procesando: 5:00";
             APICalls = 0;
             LastError = null;
@@ -90,11 +90,11 @@ namespace BriroVex.ViewModels
             // or APICalls reaches 7, and then clears busy and shows the final message.
             Device.StartTimer(new TimeSpan(0, 0, 1), () =>
             {
-                if (SecondsElapsed > 0 && ShowClock && APICalls < 7)
+                if (SecondsRemaining > 0 && ShowClock && APICalls < 7)
                 {
                     // Example: 125 seconds shows as "Procesando: 2:05".
-                    Device.BeginInvokeOnMainThread(() => CountdownClock = string.Format("Procesando: {0}:{1:00}", SecondsElapsed / 60, SecondsElapsed % 60));
-                    SecondsElapsed--;
+                    Device.BeginInvokeOnMainThread(() => CountdownClock = string.Format("Procesando: {0}:{1:00}", SecondsRemaining / 60, SecondsRemaining % 60));
+                    SecondsRemaining--;
                     return true;
                 }
                 else
@@ -271,10 +271,10 @@ namespace BriroVex.ViewModels
             set => SetProperty(ref _CountdownClock, value);
         }
 
-        public int SecondsElapsed
+        public int SecondsRemaining
         {
-            get => _SecondsElapsed;
-            set => SetProperty(ref _SecondsElapsed, value);
+            get => _SecondsRemaining;
+            set => SetProperty(ref _SecondsRemaining, value);
         }
 
         public int APICalls
