@@ -71,7 +71,7 @@ namespace BriroVex.ViewModels
             {
                 await Application.Current.MainPage.DisplayAlert("Sesion iniciada", $"Bienvenido de nuevo {result.User.Name}", "Ok");
                 // Other parts of the app subscribe to this message to move past the login screen.
-                MessagingCenter.Send((App)Application.Current, "UserLoggedIn");
+                MessagingCenter.Send((App)Application.Current, MessagingCenterStrings.UserLoggedIn);
             }
             // Reset in every completed path so the buttons become usable again.
             IsSpinnerVisible = false;

@@ -1,4 +1,5 @@
 using System;
+using BriroVex.Helpers;
 using BriroVex.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -17,7 +18,7 @@ namespace BriroVex.Views
         {
             // Subscribed only while the page is visible; the sender filter means only a message
             // from the current App instance switches to the shell.
-            MessagingCenter.Subscribe<App>(Xamarin.Forms.Application.Current as App, "UserLoggedIn", (sender) =>
+            MessagingCenter.Subscribe<App>(Xamarin.Forms.Application.Current as App, MessagingCenterStrings.UserLoggedIn, (sender) =>
             {
                 Xamarin.Forms.Application.Current.MainPage = new AppShell();
             });
@@ -26,7 +27,7 @@ namespace BriroVex.Views
         protected override void OnDisappearing()
         {
             // Unsubscribing stops a hidden page from replacing MainPage.
-            MessagingCenter.Unsubscribe<App>(Xamarin.Forms.Application.Current as App, "UserLoggedIn");
+            MessagingCenter.Unsubscribe<App>(Xamarin.Forms.Application.Current as App, MessagingCenterStrings.UserLoggedIn);
         }
     }
 }
