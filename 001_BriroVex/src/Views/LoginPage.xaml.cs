@@ -16,9 +16,9 @@ namespace BriroVex.Views
 
         protected override void OnAppearing()
         {
-            // Subscribed only while the page is visible; the sender filter means only a message
-            // from the current App instance switches to the shell.
-            MessagingCenter.Subscribe<App>(Xamarin.Forms.Application.Current as App, MessagingCenterStrings.UserLoggedIn, (sender) =>
+            // Subscribed only while the page is visible, with the app as the subscriber; a sign-in
+            // message from the app switches to the shell.
+            MessagingCenter.Subscribe<App>(Xamarin.Forms.Application.Current, MessagingCenterStrings.UserLoggedIn, (sender) =>
             {
                 Xamarin.Forms.Application.Current.MainPage = new AppShell();
             });
@@ -27,7 +27,7 @@ namespace BriroVex.Views
         protected override void OnDisappearing()
         {
             // Unsubscribing stops a hidden page from replacing MainPage.
-            MessagingCenter.Unsubscribe<App>(Xamarin.Forms.Application.Current as App, MessagingCenterStrings.UserLoggedIn);
+            MessagingCenter.Unsubscribe<App>(Xamarin.Forms.Application.Current, MessagingCenterStrings.UserLoggedIn);
         }
     }
 }
