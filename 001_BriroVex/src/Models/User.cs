@@ -46,7 +46,6 @@ namespace BriroVex.Models
         public static async Task<UserLogInResult> LogIn(string user, string pass)
         {
             UserLogInRequest request;
-            UserLogInResult resultPOST;
             try
             {
                 request = new UserLogInRequest
@@ -58,8 +57,7 @@ namespace BriroVex.Models
                 };
                 // Any network, HTTP or deserialization failure lands in the catch below, so
                 // callers always get a result object, never an exception.
-                resultPOST = await Settings.GetBaseRequest("Users/LogIn").PostJsonAsync(request).ReceiveJson<UserLogInResult>();
-                var result = resultPOST;
+                var result = await Settings.GetBaseRequest("Users/LogIn").PostJsonAsync(request).ReceiveJson<UserLogInResult>();
                 if (result != null && result.User != null)
                 {
                     // The server's copy does not carry this device's ID, so it is set before
