@@ -64,10 +64,9 @@ namespace BriroVex.ViewModels
         {
             if (phone.Length != PhoneLength) return false;
 
-            int n = 0;
             for (int i = 0; i < PhoneLength; i++)
             {
-                if (!int.TryParse(phone[i].ToString() ?? "", out n))
+                if (!int.TryParse(phone[i].ToString(), out _))
                     return false;
             }
 
